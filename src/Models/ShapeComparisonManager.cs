@@ -237,14 +237,14 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
             this.animationControllerB = initializeThreeDGraphic(threeDGraphicB, analyzerB, selectedShapeB);
 
             this.couplingManager = new CouplingManager(
-                    viewCouplingEnabled: true,
-                    motionSpeedCouplingEnabled: true,
-                    colorSpeedCouplingEnabled: true,
-                    clockCouplingEnabled: true,
-                    viewCouplingFactory: coupleView,
-                    motionCouplingFactory: coupleMotionAxis,
-                    colorCouplingFactory: coupleColorBandAxis,
-                    clockCouplingFactory: coupleClock);
+                    isViewCoupled: true,
+                    isMotionAxisCoupled: true,
+                    isColorBandAxisCoupled: true,
+                    isClockCoupled: true,
+                    coupleView: coupleView,
+                    coupleMotionAxis: coupleMotionAxis,
+                    coupleColorBandAxis: coupleColorBandAxis,
+                    coupleClock: coupleClock);
             // The page format setter is passed in so the state object can change the format
             // without knowing this class.
             this.ShapeComparisonState = new ShapeComparisonState(compareMode, macMode, groupThreshold, showGroupView, visualizeGroupThreshold, couplingManager, AnalyzerAState, AnalyzerBState, PageFormatObservable, (p) => PageFormat = p);
@@ -512,10 +512,10 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
             if (CurrentVersion != version)
             { throw new XmlException($"Version {version} not supported. Expected version {CurrentVersion} or previous."); }
 
-            // Settings missing from the XML fall back to Single and ManualMac here, which differ
+            // Settings missing from the XML fall back to Single and Mac here, which differ
             // from the Dual and AutoMac defaults of the public constructor.
             CompareMode compareMode = xRootElement.TryGetEnumFromElement<CompareMode>(CompareModeId) ?? CompareMode.Single;
-            MacMode macMode = xRootElement.TryGetEnumFromElement<MacMode>(MacModeId) ?? MacMode.ManualMac;
+            MacMode macMode = xRootElement.TryGetEnumFromElement<MacMode>(MacModeId) ?? MacMode.Mac;
             bool showGroupView = xRootElement.TryGetBoolFromElement(ShowGroupViewID) ?? false;
             double groupThreshold = xRootElement.TryGetDoubleFromElement(GroupThresholdID) ?? 0.9;
             bool visualizeGroupThreshold = xRootElement.TryGetBoolFromElement(VisualizeGroupThresholdID) ?? false;

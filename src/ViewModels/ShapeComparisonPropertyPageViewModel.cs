@@ -182,9 +182,9 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
         /// </summary>
         private void updateAvailableMacModes()
         {
-            // For model versus model only table A decides whether AutoMac is offered, and Mac is
-            // never offered in this mode.
-            if (shapeComparisonState.CompareMode == CompareMode.ModelVsModel)
+            // In single mode only table A decides whether AutoMac is offered, and Mac is never
+            // offered in this mode.
+            if (shapeComparisonState.CompareMode == CompareMode.Single)
             {
                 // Contains guards against adding AutoMac twice, because this method runs on every
                 // table and analyzer change.
