@@ -11,6 +11,7 @@ using System.Windows.Markup;
 using NorleZo.ApplicationFramework.DataExchange;
 using NorleZo.ArtemiSuite.ShapeComparison.ViewModels;
 using NorleZo.StaticResources;
+using NorleZo.UI.Framework.Dialog;
 
 namespace NorleZo.ArtemiSuite.ShapeComparison.Views
 {
@@ -67,6 +68,26 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Views
                 DragDropContext.RegisterDrop(OverlayB, viewModel.ShapeTablePathReceiverB, ExchangeModeMapping.CopyOnly, converters)
             };
         }
+
+        // Browsing sets the path as typing it does, so the view model loads or converts the file.
+        private void onBrowseShapeTableA(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is ShapeComparisonViewModel viewModel && browseShapeTable(viewModel) is string path)
+            {
+                viewModel.ShapeTableASourcePath = path;
+            }
+        }
+
+        private void onBrowseShapeTableB(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is ShapeComparisonViewModel viewModel && browseShapeTable(viewModel) is string path)
+            {
+                viewModel.ShapeTableBSourcePath = path;
+            }
+        }
+
+        private static string browseShapeTable(ShapeComparisonViewModel viewModel) =>
+            DialogService.ShowOpenFileDialog(Properties.ShapeComparison_Module_Strings.Cmd_InfoText_SelectSource, viewModel.FileFilter);
 
         /// <summary>
         /// The presenter is disposed as well as the drop registrations, so the control is unusable

@@ -36,7 +36,7 @@ public static class MeScopeLinkWrapper
             return false;
         }
 
-        projectPath = Path.GetFullPath(path);
+        projectPath = path;
         return true;
     }
 
@@ -47,7 +47,7 @@ public static class MeScopeLinkWrapper
         shapeTables = [];
     }
 
-    /// <summary>The full path of the open project; null when none is open.</summary>
+    /// <summary>The path of the open project as it was opened; null when none is open.</summary>
     public static string GetOpenProjectFileName() => projectPath;
 
     /// <summary>The number of shape tables in the open project.</summary>

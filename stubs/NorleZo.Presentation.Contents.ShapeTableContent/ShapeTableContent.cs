@@ -42,6 +42,7 @@ public class ShapeTableContent : Content
 public class ShapeTableContentViewModel : IContentViewModel<ShapeTableContent>, IDisposable
 {
     private readonly Subject<ShapeViewModel> selectedItemChanged = new();
+    private readonly Subject<IShape> macReferencePicked = new();
     private readonly BehaviorSubject<IEnumerable<ShapeViewModel>> sortedList;
     private readonly IDisposable subscription;
     private List<ShapeViewModel> rows = new();
@@ -64,13 +65,17 @@ public class ShapeTableContentViewModel : IContentViewModel<ShapeTableContent>, 
 
     public IObservable<ShapeViewModel> SelectedItemViewModelChanged => selectedItemChanged.AsObservable();
 
-    /// <summary>The real table raises this when the user picks a reference row; no row is picked here.</summary>
-    public IObservable<IShape> MacReferenceObservable { get; } = Observable.Never<IShape>();
+    /// <summary>The shape of each row the user picks as MAC reference (<see cref="PickMacReference"/>).</summary>
+    public IObservable<IShape> MacReferenceObservable => macReferencePicked.AsObservable();
 
     public ColorBand ColorBand { get; private set; }
 
     public void SetColorBand(ColorBand colorBand) => ColorBand = colorBand;
 
+    /// <summary>Picks the row of that shape as MAC reference, as a click on the real table's row does.</summary>
+    public void PickMacReference(IShape shape) => macReferencePicked.OnNext(shape);
+
+    /// <summary>Shows the reference the module chose; publishes nothing.</summary>
     public void SetMacReference(IShape shape)
     {
         macReference = shape;
