@@ -260,14 +260,14 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
             // subscriptions
             var c = new System.Reactive.Disposables.CompositeDisposable();
 
-            // Switching to Single clears analyzer B without touching its 3D graphic or its
+            // Switching to Single clears analyzer B together with its 3D graphic and its
             // selected shape.
             c.Add(ShapeComparisonState.CompareModeState.Subscribe((mode) =>
             {
                 // reset B, if the mode is switched from dual to single
                 if (mode == CompareMode.Single)
                 {
-                    this.analyzerB.OnNext(null);
+                    onNewAnalyzer(null, this.analyzerB, this.threeDGraphicB, this.animationControllerB, this.selectedShapeB);
                 }
             }));
 
@@ -329,17 +329,17 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
             conversionCancelTokenSource = null;
 
             createAnalyzerACancelTokenSource?.Cancel();
-            createAnalyzerACancelTokenSource = new CancellationTokenSource();
+            var cancelTokenSource = createAnalyzerACancelTokenSource = new CancellationTokenSource();
 
             // The continuation runs on the calling synchronization context, so it must be called
-            // from a thread that has one, such as the UI thread. It clears the field even when a
-            // later SetAnalyzerA call has already installed a newer source, so that newer load can
-            // then no longer be cancelled by a following call or by Dispose.
-            updateAnalyzerAsync(sourcePath, createAnalyzerACancelTokenSource.Token, (analyzer) => onNewAnalyzer(analyzer, analyzerA, threeDGraphicA, animationControllerA, selectedShapeA))
+            // from a thread that has one, such as the UI thread. It disposes its own source and
+            // clears the field only while no later SetAnalyzerA call has installed a newer one.
+            updateAnalyzerAsync(sourcePath, cancelTokenSource.Token, (analyzer) => onNewAnalyzer(analyzer, analyzerA, threeDGraphicA, animationControllerA, selectedShapeA))
                             .ContinueWith((_) =>
                                                   {
-                                                      createAnalyzerACancelTokenSource?.Dispose();
-                                                      createAnalyzerACancelTokenSource = null;
+                                                      cancelTokenSource.Dispose();
+                                                      if (createAnalyzerACancelTokenSource == cancelTokenSource)
+                                                      { createAnalyzerACancelTokenSource = null; }
                                                   },
                                               TaskScheduler.FromCurrentSynchronizationContext());
         }
@@ -355,15 +355,16 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
             conversionCancelTokenSource = null;
 
             createAnalyzerBCancelTokenSource?.Cancel();
-            createAnalyzerBCancelTokenSource = new CancellationTokenSource();
+            var cancelTokenSource = createAnalyzerBCancelTokenSource = new CancellationTokenSource();
 
             // Same ordering as SetAnalyzerA: the continuation runs on the caller's synchronization
-            // context and clears the field even if a newer load has replaced it.
-            updateAnalyzerAsync(sourcePath, createAnalyzerBCancelTokenSource.Token, (analyzer) => onNewAnalyzer(analyzer, analyzerB, threeDGraphicB, animationControllerB, selectedShapeB))
+            // context and clears the field only if no newer load has replaced it.
+            updateAnalyzerAsync(sourcePath, cancelTokenSource.Token, (analyzer) => onNewAnalyzer(analyzer, analyzerB, threeDGraphicB, animationControllerB, selectedShapeB))
                             .ContinueWith((_) =>
                                                   {
-                                                      createAnalyzerBCancelTokenSource?.Dispose();
-                                                      createAnalyzerBCancelTokenSource = null;
+                                                      cancelTokenSource.Dispose();
+                                                      if (createAnalyzerBCancelTokenSource == cancelTokenSource)
+                                                      { createAnalyzerBCancelTokenSource = null; }
                                                   },
                                               TaskScheduler.FromCurrentSynchronizationContext());
         }
@@ -372,20 +373,19 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
         {
             // Cancel if a conversion is already in progress.
             conversionCancelTokenSource?.Cancel();
-            conversionCancelTokenSource = new CancellationTokenSource();
+            var cancelTokenSource = conversionCancelTokenSource = new CancellationTokenSource();
 
             try
             {
-                // The cancellation token is read through the field when the task runs, not
-                // captured up front; SetAnalyzerA/B and Dispose set the field to null, so a
-                // conversion still queued at that moment would dereference null when it starts.
+                // The task uses this call's own source, so SetAnalyzerA/B and Dispose, which set
+                // the field to null, still cancel a conversion that is queued or running.
                 return await Task.Run(() =>
                 {
-                    var saveSucceeded = ShapeTableConverter.ShapeTableConverter.ConvertAndSave(filePath, measPointLibPath, saveToPath, selectedUnit, conversionCancelTokenSource.Token);
-                    conversionCancelTokenSource.Token.ThrowIfCancellationRequested();
+                    var saveSucceeded = ShapeTableConverter.ShapeTableConverter.ConvertAndSave(filePath, measPointLibPath, saveToPath, selectedUnit, cancelTokenSource.Token);
+                    cancelTokenSource.Token.ThrowIfCancellationRequested();
 
                     return saveSucceeded;
-                }, conversionCancelTokenSource.Token);
+                }, cancelTokenSource.Token);
             }
             catch (OperationCanceledException)
             {
@@ -398,10 +398,10 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
             }
             finally
             {
-                // Runs after the await, so if a newer conversion replaced the source while this
-                // one ran, this disposes and clears the newer one's source instead of its own.
-                conversionCancelTokenSource?.Dispose();
-                conversionCancelTokenSource = null;
+                // Runs after the await; a newer conversion's source in the field is left to it.
+                cancelTokenSource.Dispose();
+                if (conversionCancelTokenSource == cancelTokenSource)
+                { conversionCancelTokenSource = null; }
             }
         }
 

@@ -161,8 +161,11 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Module
             }
 
             // The referenced files must already be rewritten above so that this document points at
-            // updated copies.
-            ShapeComparisonSerializer.TrySave(shapeComparisonDocumentContent.ShapeComparisonManager, filePath, context, pathOdsA, pathOdsB);
+            // updated copies. A failed save is reported instead of a memento for a missing file.
+            if (!ShapeComparisonSerializer.TrySave(shapeComparisonDocumentContent.ShapeComparisonManager, filePath, context, pathOdsA, pathOdsB))
+            {
+                throw new IOException(string.Format(ShapeComparison_Module_Strings.Descr_UserLogger_Save_Error, filePath));
+            }
 
             var memento = new XElement("WorkbookMemento");
             memento.AddVersionAttribute(CurrentVersion);
@@ -310,18 +313,27 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Module
         {
             var includes = realizedIncludes.Select(r => new Include(r.Include.Id, r.Include.Path, context.GetRelativeFilePath(r.NewPath))).ToList();
 
-            ODSSerializer.UpdateExternalIncludes(context, odsInclude.Include.Path, odsInclude.NewPath, includes);
+            if (!ODSSerializer.UpdateExternalIncludes(context, odsInclude.Include.Path, odsInclude.NewPath, includes))
+            {
+                throw new IOException(string.Format(ShapeComparison_Module_Strings.Descr_UserLogger_Save_Error, odsInclude.NewPath));
+            }
         }
 
         private void updateShapeTableIncludes(IStorageContext context, string shapeTablePath, IEnumerable<RealizedInclude> realizedIncludes)
         {
-            // The load result is ignored, so a failed load goes on to save whatever table the out
-            // value holds.
-            ShapeTableSerializer.TryLoad(shapeTablePath, out var shapeTable, out var oldReferencePath, context);
+            // A failed load or save is reported, so the copied table is never overwritten with an
+            // empty one nor left unrewritten in silence.
+            if (!ShapeTableSerializer.TryLoad(shapeTablePath, out var shapeTable, out var oldReferencePath, context))
+            {
+                throw new IOException(string.Format(ShapeComparison_Module_Strings.Descr_UserLogger_Load_Error, shapeTablePath));
+            }
             string newReferencePathFull = realizedIncludes.FirstOrDefault(i => i.Include.Id.EndsWith(ShapeTableSerializer.MeasPointLibraryPathIncludeId))?.NewPath;
 
             // The old library reference is kept when the library was not included.
-            ShapeTableSerializer.TrySave(context, shapeTable, shapeTablePath, context.GetRelativeFilePath(newReferencePathFull ?? oldReferencePath));
+            if (!ShapeTableSerializer.TrySave(context, shapeTable, shapeTablePath, context.GetRelativeFilePath(newReferencePathFull ?? oldReferencePath)))
+            {
+                throw new IOException(string.Format(ShapeComparison_Module_Strings.Descr_UserLogger_Save_Error, shapeTablePath));
+            }
         }
 
        /// <summary>

@@ -37,6 +37,11 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ShapeTableConverter
         /// </summary>
         private static readonly RegexParser<int, double, double, double> parsePointIDandMeasurementData = new RegexParser<int, double, double, double>(".*?(\\d+)\\s+G.*?(.*?\\d+\\.\\d+E[+-]\\d+)\\s+(.*?\\d+\\.\\d+E[+-]\\d+)\\s+(.*?\\d+\\.\\d+E[+-]\\d+)");
         /// <summary>
+        /// The same for a complex grid line: the point id followed by the real and imaginary parts
+        /// of X, Y and Z, in that order.
+        /// </summary>
+        private static readonly RegexParser<int, double, double, double, double, double, double> parsePointIDandComplexMeasurementData = new RegexParser<int, double, double, double, double, double, double>(".*?(\\d+)\\s+G.*?(.*?\\d+\\.\\d+E[+-]\\d+)\\s+(.*?\\d+\\.\\d+E[+-]\\d+)\\s+(.*?\\d+\\.\\d+E[+-]\\d+)\\s+(.*?\\d+\\.\\d+E[+-]\\d+)\\s+(.*?\\d+\\.\\d+E[+-]\\d+)\\s+(.*?\\d+\\.\\d+E[+-]\\d+)");
+        /// <summary>
         /// This captures everything between the '=' and the word MODE as the real eigenvalue.
         /// </summary>
         private static readonly RegexParser<double> parseRealEigenvalue = new RegexParser<double>("\\$EIGENVALUE[ =]*(.+) *MODE");
@@ -304,13 +309,13 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ShapeTableConverter
                     // -7.48E-09 as the second argument.
                     shape = new Shape(parseComplexEigenvalue.Value1, parseComplexEigenvalue.Value2 / (2 * Math.PI), quantity);
                 }
-                else if (shape != null && parsePointIDandMeasurementData.Parse(currentLine))
+                else if (shape != null && parsePointIDandComplexMeasurementData.Parse(currentLine))
                 {
-                    var actualPointId = parsePointIDandMeasurementData.Value1;
+                    var actualPointId = parsePointIDandComplexMeasurementData.Value1;
 
-                    var amplitude = new Amplitudes((ComplexDouble)parsePointIDandMeasurementData.Value2,
-                                                   (ComplexDouble)parsePointIDandMeasurementData.Value3,
-                                                   (ComplexDouble)parsePointIDandMeasurementData.Value4);
+                    var amplitude = new Amplitudes(new ComplexDouble(parsePointIDandComplexMeasurementData.Value2, parsePointIDandComplexMeasurementData.Value3),
+                                                   new ComplexDouble(parsePointIDandComplexMeasurementData.Value4, parsePointIDandComplexMeasurementData.Value5),
+                                                   new ComplexDouble(parsePointIDandComplexMeasurementData.Value6, parsePointIDandComplexMeasurementData.Value7));
 
                     var transformedAmplitude = localCoordinateSystems.ContainsKey(actualPointId) ? amplitude.Transform(localCoordinateSystems[actualPointId]) : amplitude;
                     shape.AddAmplitudes(actualPointId, transformedAmplitude);

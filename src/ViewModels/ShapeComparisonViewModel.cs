@@ -601,9 +601,10 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
                                                     .Subscribe(_ => { OnPropertyChanged(nameof(CompareMode)); }));
 
             // Threshold changes are coalesced: only a value that stays unchanged for 50 ms
-            // triggers a MAC refresh of the tables.
+            // triggers a MAC refresh of the tables, on the dispatcher.
             subscriptions.Add(shapeComparisonManager.ShapeComparisonState.GroupThresholdState
                                                     .Throttle(TimeSpan.FromMilliseconds(50))
+                                                    .ObserveOnDispatcher()
                                                     .Subscribe(_ => { updateMacRelations(); }));
             // Export availability arrives from the animation controllers and is moved to the
             // dispatcher before commands are requeried.

@@ -61,7 +61,8 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Views
             }
 
             // Both overlays share the same converters and accept copy only; each feeds its own
-            // receiver, so A and B load independently.
+            // receiver, so A and B load independently. The previous view model's are released.
+            subscription?.Dispose();
             subscription = new CompositeDisposable
             {
                 DragDropContext.RegisterDrop(OverlayA, viewModel.ShapeTablePathReceiverA, ExchangeModeMapping.CopyOnly, converters),

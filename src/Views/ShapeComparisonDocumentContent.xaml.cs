@@ -186,8 +186,9 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Views
             persistenceHandler = new ShapeComparisonPersistenceHandler(save, documentFilePath, () => DocumentName, UndoService);
 
             // The subscription is made before the task starts so the manager cannot be published
-            // before anyone listens.
-            managerCreated
+            // before anyone listens; as one of the resources it is dropped if the document closes
+            // before the manager arrives.
+            resources.Add(managerCreated
                 .Take(1)
                 .ObserveOnDispatcher()
                 .Subscribe(manager =>
@@ -245,7 +246,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Views
                         shapeComparisonViewModel.CompareMode = Miscellaneous.CompareMode.Single;
                         shapeComparisonViewModel.ShapeTableASourcePath = shapeTableASourcePath;
                     }
-                });
+                }));
 
             // initialize ShapeComparisonManager in the background
             Task.Run(() =>
@@ -274,8 +275,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Views
         }
 
         /// <summary>
-        /// Disposal assumes Initialize has completed; closing before the manager arrives hits null
-        /// fields.
+        /// Closing before the manager arrives disposes what Initialize has made so far.
         /// </summary>
         public void OnClosed()
         {
@@ -439,7 +439,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Views
         {
             resources.Dispose();
             ShapeComparisonControl.Dispose();
-            shapeComparisonViewModel.Dispose();
+            shapeComparisonViewModel?.Dispose();
             observableControl.Dispose();
         }
 

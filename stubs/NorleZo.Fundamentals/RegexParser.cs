@@ -73,3 +73,17 @@ public class RegexParser<T1, T2, T3, T4> : RegexParser<T1, T2>
 
     public T4 Value4 => Get<T4>(3);
 }
+
+public class RegexParser<T1, T2, T3, T4, T5, T6, T7> : RegexParser<T1, T2, T3, T4>
+{
+    public RegexParser(string pattern)
+        : base(pattern)
+    {
+    }
+
+    public T5 Value5 => Get<T5>(4);
+
+    public T6 Value6 => Get<T6>(5);
+
+    public T7 Value7 => Get<T7>(6);
+}
