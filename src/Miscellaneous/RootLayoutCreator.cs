@@ -60,14 +60,14 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Miscellaneous
             var compareMode = shapeComparisonManager.ShapeComparisonState.CompareMode;
             var showGroupView = shapeComparisonManager.ShapeComparisonState.ShowGroupView;
 
-            var shapeTableAIdentifier = NorleZo.ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_ShapeTable_A;
-            var shapeTableBIdentifier = NorleZo.ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_ShapeTable_B;
-            var model3DIdentifierA = NorleZo.ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_Model_A;
-            var model3DIdentifierB = NorleZo.ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_Model_B;
+            var shapeTableAIdentifier = ShapeComparison_Module_Strings.dnt_ContentID_ShapeTable_A;
+            var shapeTableBIdentifier = ShapeComparison_Module_Strings.dnt_ContentID_ShapeTable_B;
+            var model3DIdentifierA = ShapeComparison_Module_Strings.dnt_ContentID_Model_A;
+            var model3DIdentifierB = ShapeComparison_Module_Strings.dnt_ContentID_Model_B;
             var macValuesIdentifierA = ShapeComparison_Module_Strings.dnt_ContentID_MacValues_A;
             var macValuesIdentifierB = ShapeComparison_Module_Strings.dnt_ContentID_MacValues_B;
             var macValuesIdentifierBoth = ShapeComparison_Module_Strings.dnt_ContentID_MacValues_Both;
-            var groupingIdentifier = NorleZo.ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_ShapeGrouping;
+            var groupingIdentifier = ShapeComparison_Module_Strings.dnt_ContentID_ShapeGrouping;
 
             var analyzerAAvailable = shapeComparisonManager.AnalyzerA != null;
             var analyzerBAvailable = shapeComparisonManager.AnalyzerB != null;

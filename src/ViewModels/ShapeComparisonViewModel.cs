@@ -15,6 +15,7 @@ using NorleZo.ApplicationFramework.DataExchange;
 using NorleZo.ApplicationFramework.Undo;
 using NorleZo.ArtemiSuite.ShapeComparison.Miscellaneous;
 using NorleZo.ArtemiSuite.ShapeComparison.Models;
+using NorleZo.ArtemiSuite.ShapeComparison.Properties;
 using NorleZo.ArtemiSuite.ShapeComparison.ShapeTableConverter;
 using NorleZo.Fundamentals.Graphics;
 using NorleZo.Fundamentals.Representation;
@@ -50,7 +51,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
     {
         private readonly CompositeDisposable subscriptions = new();
         private readonly FrameworkElement parentElement;
-        private readonly ArtemiSuite.ShapeComparison.Models.ShapeComparisonManager shapeComparisonManager;
+        private readonly ShapeComparisonManager shapeComparisonManager;
         private readonly IUndoService undoService;
         private readonly OnlineHelpTopic helpTopicId;
         private readonly Func<string?> getProjectName;
@@ -83,7 +84,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
         private string selectedContentLayoutId = string.Empty;
         private CompositeDisposable? contentViewModelSubscriptions;
 
-        public ShapeComparisonViewModel(ArtemiSuite.ShapeComparison.Models.ShapeComparisonManager shapeComparisonManager,
+        public ShapeComparisonViewModel(ShapeComparisonManager shapeComparisonManager,
                                         FrameworkElement parentElement,
                                         IRecentFileEntries? recentFileEntries,
                                         IUndoService undoService,
@@ -176,16 +177,16 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
                 // The side flags come from the content box that was last selected. A table, model
                 // or MAC graph of side A marks the zoom as A-only, and the same for B. Any other
                 // content, including none, clears both flags.
-                if (selectedContentLayoutId == ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_ShapeTable_A
-                    || selectedContentLayoutId == ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_Model_A
-                    || selectedContentLayoutId == ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_MacValues_A)
+                if (selectedContentLayoutId == ShapeComparison_Module_Strings.dnt_ContentID_ShapeTable_A
+                    || selectedContentLayoutId == ShapeComparison_Module_Strings.dnt_ContentID_Model_A
+                    || selectedContentLayoutId == ShapeComparison_Module_Strings.dnt_ContentID_MacValues_A)
                 {
                     MaximizedContentIsOnlyASide = true;
                     MaximizedContentIsOnlyBSide = false;
                 }
-                else if (selectedContentLayoutId == ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_ShapeTable_B
-                    || selectedContentLayoutId == ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_Model_B
-                    || selectedContentLayoutId == ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_MacValues_B)
+                else if (selectedContentLayoutId == ShapeComparison_Module_Strings.dnt_ContentID_ShapeTable_B
+                    || selectedContentLayoutId == ShapeComparison_Module_Strings.dnt_ContentID_Model_B
+                    || selectedContentLayoutId == ShapeComparison_Module_Strings.dnt_ContentID_MacValues_B)
                 {
                     MaximizedContentIsOnlyASide = false;
                     MaximizedContentIsOnlyBSide = true;
@@ -217,7 +218,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
 
 #region DataBinding
 
-        public ShapeComparison.Miscellaneous.CompareMode CompareMode
+        public CompareMode CompareMode
         {
             get => shapeComparisonManager.ShapeComparisonState.CompareMode;
             set
@@ -225,11 +226,10 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
                 // Leaving dual mode while a B table is loaded records two actions in one
                 // transaction: clearing the B path and the mode change. A single undo then
                 // restores both.
-                if (CompareMode == ShapeComparison.Miscellaneous.CompareMode.Dual
+                if (CompareMode == CompareMode.Dual
                     && !string.IsNullOrWhiteSpace(ShapeTableBSourcePath))
                 {
-                    undoService.AddAction(new TransactionalAction(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                                         .Descr_Undo_CompareModeChanged,
+                    undoService.AddAction(new TransactionalAction(ShapeComparison_Module_Strings.Descr_Undo_CompareModeChanged,
                                                                   new IUndoableAction[]
                                                                   {
                                                                       new ShapeTableBSourcePathUndoableAction(shapeComparisonManager,
@@ -238,8 +238,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
                                                                       new PropertyChangedAction(nameof(ShapeComparisonState.CompareMode),
                                                                                                 shapeComparisonManager.ShapeComparisonState,
                                                                                                 CompareMode, value,
-                                                                                                ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                                             .Descr_Undo_CompareMode),
+                                                                                                ShapeComparison_Module_Strings.Descr_Undo_CompareMode),
                                                                   }));
                 }
                 else
@@ -247,8 +246,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
                     undoService.AddAction(new PropertyChangedAction(nameof(ShapeComparisonState.CompareMode),
                                                                     shapeComparisonManager.ShapeComparisonState,
                                                                     CompareMode, value,
-                                                                    ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                         .Descr_Undo_CompareMode));
+                                                                    ShapeComparison_Module_Strings.Descr_Undo_CompareMode));
                 }
 
                 // The state is written only after the undo action has captured the old value
@@ -263,8 +261,8 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
             set
             {
                 var descriptionStr = value
-                                         ? ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.Descr_Undo_GroupViewActivated
-                                         : ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.Descr_Undo_GroupViewDeactivated;
+                                         ? ShapeComparison_Module_Strings.Descr_Undo_GroupViewActivated
+                                         : ShapeComparison_Module_Strings.Descr_Undo_GroupViewDeactivated;
                 undoService.AddAction(new PropertyChangedAction(nameof(ShapeComparisonState.ShowGroupView), shapeComparisonManager.ShapeComparisonState,
                                                                 GroupViewIsActive, value, descriptionStr));
                 shapeComparisonManager.ShapeComparisonState.ShowGroupView = value;
@@ -390,7 +388,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
                                                 FileTypes.Pch.Filter,
                                                 FileTypes.MeScopeProject.Filter);
 
-        public string ToolTipRefreshFilePath => ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.Descr_ToolTip_RefreshPath;
+        public string ToolTipRefreshFilePath => ShapeComparison_Module_Strings.Descr_ToolTip_RefreshPath;
 
         public PageFormat PageFormat
         {
@@ -512,12 +510,12 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
             // With no analyzer, or one without shapes or points, the side counts as ready and
             // shows no overlay. Switch drops the previous controller stream whenever the analyzer
             // changes.
-            var cbxACanAnimate = shapeComparisonManager.AnalyzerAState
+            var canAnimateA = shapeComparisonManager.AnalyzerAState
                                                        .Select(a => a is not null && a.ShapeTable.Shapes.Any() && a.Points.Any()
                                                                         ? shapeComparisonManager.AnimationControllerA.CanAnimateState
                                                                         : Observable.Return(true))
                                                        .Switch();
-            var cbxBCanAnimate = shapeComparisonManager.AnalyzerBState
+            var canAnimateB = shapeComparisonManager.AnalyzerBState
                                                        .Select(a => a is not null && a.ShapeTable.Shapes.Any() && a.Points.Any()
                                                                         ? shapeComparisonManager.AnimationControllerB.CanAnimateState
                                                                         : Observable.Return(true))
@@ -566,8 +564,8 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
                                                          shapeComparisonManager.ShapeComparisonState.ShowGroupView = false;
                                                      }));
 
-            subscriptions.Add(cbxACanAnimate.Subscribe(isReady => { showBusyOverlay.OnNext(!isReady); }));
-            subscriptions.Add(cbxBCanAnimate.Subscribe(isReady => { showBusyOverlay.OnNext(!isReady); }));
+            subscriptions.Add(canAnimateA.Subscribe(isReady => { showBusyOverlay.OnNext(!isReady); }));
+            subscriptions.Add(canAnimateB.Subscribe(isReady => { showBusyOverlay.OnNext(!isReady); }));
 
             subscriptions.Add(shapeComparisonManager.ShapeComparisonState.ShowGroupViewState.Subscribe(_ =>
             {
@@ -648,20 +646,19 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
         {
             var analyzer = shapeComparisonManager.AnalyzerA;
 
-            var shapeTableContent = getShapeTableContent(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                    .dnt_ContentID_ShapeTable_A,
+            var shapeTableContent = getShapeTableContent(ShapeComparison_Module_Strings.dnt_ContentID_ShapeTable_A,
                                                          page);
 
-            createBargraphContentIfNotExisting(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_MacValues_A, page,
+            createBargraphContentIfNotExisting(ShapeComparison_Module_Strings.dnt_ContentID_MacValues_A, page,
                                                shapeComparisonManager.BargraphConfigA);
 
-            createModelContentIfNotExisting(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_Model_A, page,
+            createModelContentIfNotExisting(ShapeComparison_Module_Strings.dnt_ContentID_Model_A, page,
                                             shapeComparisonManager.ThreeDGraphicA);
 
-            createShapeGroupingContentIfNotExisting(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_ShapeGrouping,
+            createShapeGroupingContentIfNotExisting(ShapeComparison_Module_Strings.dnt_ContentID_ShapeGrouping,
                                                     page);
 
-            createBargraphContentIfNotExisting(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_MacValues_Both, page,
+            createBargraphContentIfNotExisting(ShapeComparison_Module_Strings.dnt_ContentID_MacValues_Both, page,
                                                shapeComparisonManager.BargraphConfigBoth);
 
             // The table is cleared and refilled. A null analyzer leaves it empty.
@@ -675,20 +672,19 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
         {
             var analyzer = shapeComparisonManager.AnalyzerB;
 
-            var shapeTableContent = getShapeTableContent(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                    .dnt_ContentID_ShapeTable_B,
+            var shapeTableContent = getShapeTableContent(ShapeComparison_Module_Strings.dnt_ContentID_ShapeTable_B,
                                                          page);
 
-            createBargraphContentIfNotExisting(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_MacValues_B, page,
+            createBargraphContentIfNotExisting(ShapeComparison_Module_Strings.dnt_ContentID_MacValues_B, page,
                                                shapeComparisonManager.BargraphConfigB);
 
-            createModelContentIfNotExisting(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_Model_B, page,
+            createModelContentIfNotExisting(ShapeComparison_Module_Strings.dnt_ContentID_Model_B, page,
                                             shapeComparisonManager.ThreeDGraphicB);
 
-            createShapeGroupingContentIfNotExisting(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_ShapeGrouping,
+            createShapeGroupingContentIfNotExisting(ShapeComparison_Module_Strings.dnt_ContentID_ShapeGrouping,
                                                     page);
 
-            createBargraphContentIfNotExisting(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.dnt_ContentID_MacValues_Both, page,
+            createBargraphContentIfNotExisting(ShapeComparison_Module_Strings.dnt_ContentID_MacValues_Both, page,
                                                shapeComparisonManager.BargraphConfigBoth);
 
             updateShapeTableContent(shapeTableContent, analyzer?.ShapeTable);
@@ -705,8 +701,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
                                         .FirstOrDefault(c => c.LayoutId == layoutId);
             if (shapeTableContent is null)
             {
-                shapeTableContent = OdsContentsPreparation.GetShapeTableContent(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                                          .Descr_InfoText_NoShapes,
+                shapeTableContent = OdsContentsPreparation.GetShapeTableContent(ShapeComparison_Module_Strings.Descr_InfoText_NoShapes,
                                                                                 layoutId);
                 page.AddContent(shapeTableContent);
             }
@@ -725,8 +720,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
                                       .FirstOrDefault(c => c.LayoutId == layoutId);
             if (bargraphContent is null)
             {
-                bargraphContent = OdsContentsPreparation.GetBargraphContent(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                                       .Descr_InfoText_NoBargraph,
+                bargraphContent = OdsContentsPreparation.GetBargraphContent(ShapeComparison_Module_Strings.Descr_InfoText_NoBargraph,
                                                                             layoutId);
                 bargraphContent.Config = config;
                 page.AddContent(bargraphContent);
@@ -741,7 +735,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
             if (model3dContent is null)
             {
                 model3dContent = ContentsPreparation.GetModelContent(null, null,
-                                                                     ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.Descr_InfoText_NoModel);
+                                                                     ShapeComparison_Module_Strings.Descr_InfoText_NoModel);
                 model3dContent.ThreeDGraphic = threeDGraphic;
                 model3dContent.SetLayoutId(layoutId);
                 page.AddContent(model3dContent);
@@ -809,28 +803,22 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
             contentViewModelSubscriptions = new CompositeDisposable();
 
             shapeTableContentVmA = PresenterViewModel.ContentBoxes
-                                                     .FirstOrDefault(box => box.LayoutId == ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                                                   .dnt_ContentID_ShapeTable_A)?.ContentViewModel
+                                                     .FirstOrDefault(box => box.LayoutId == ShapeComparison_Module_Strings.dnt_ContentID_ShapeTable_A)?.ContentViewModel
                                    as ShapeTableContentViewModel;
             shapeTableContentVmB = PresenterViewModel.ContentBoxes
-                                                     .FirstOrDefault(box => box.LayoutId == ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                                                   .dnt_ContentID_ShapeTable_B)?.ContentViewModel
+                                                     .FirstOrDefault(box => box.LayoutId == ShapeComparison_Module_Strings.dnt_ContentID_ShapeTable_B)?.ContentViewModel
                                    as ShapeTableContentViewModel;
             var barGraphVmA = (PresenterViewModel.ContentBoxes
-                                                 .FirstOrDefault(box => box.LayoutId == ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                                      .dnt_ContentID_MacValues_A)?.ContentViewModel as ThreeDBargraphContentViewModel)
+                                                 .FirstOrDefault(box => box.LayoutId == ShapeComparison_Module_Strings.dnt_ContentID_MacValues_A)?.ContentViewModel as ThreeDBargraphContentViewModel)
                               ?.ThreeDBargraphViewModel;
             var barGraphVmB = (PresenterViewModel.ContentBoxes
-                                                 .FirstOrDefault(box => box.LayoutId == ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                                      .dnt_ContentID_MacValues_B)?.ContentViewModel as ThreeDBargraphContentViewModel)
+                                                 .FirstOrDefault(box => box.LayoutId == ShapeComparison_Module_Strings.dnt_ContentID_MacValues_B)?.ContentViewModel as ThreeDBargraphContentViewModel)
                               ?.ThreeDBargraphViewModel;
             var barGraphVmBoth = (PresenterViewModel.ContentBoxes
-                                                    .FirstOrDefault(box => box.LayoutId == ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                                         .dnt_ContentID_MacValues_Both)
+                                                    .FirstOrDefault(box => box.LayoutId == ShapeComparison_Module_Strings.dnt_ContentID_MacValues_Both)
                                   ?.ContentViewModel as ThreeDBargraphContentViewModel)?.ThreeDBargraphViewModel;
             var shapeGroupingVM = PresenterViewModel.ContentBoxes
-                                                    .FirstOrDefault(box => box.LayoutId == ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings
-                                                                                                                      .dnt_ContentID_ShapeGrouping)
+                                                    .FirstOrDefault(box => box.LayoutId == ShapeComparison_Module_Strings.dnt_ContentID_ShapeGrouping)
                                    ?.ContentViewModel as ShapeGroupingContentViewModel;
 
             #region ShapeTable
@@ -1127,26 +1115,26 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
         {
             if (shapeTableContentVmA is not null)
             {
-                foreach (var pd in shapeTableContentVmA.ListView)
+                foreach (var item in shapeTableContentVmA.ListView)
                 {
-                    if (pd is ShapeViewModel sVM)
+                    if (item is ShapeViewModel shapeViewModel)
                     {
-                        sVM.IsMacReference = currentMasterShape?.Equals(sVM.Shape) ?? false;
+                        shapeViewModel.IsMacReference = currentMasterShape?.Equals(shapeViewModel.Shape) ?? false;
 
                         if (currentMasterShape is null)
                         {
-                            sVM.MacValue = null;
+                            shapeViewModel.MacValue = null;
                         }
                         else
                         {
-                            var macValue = shapeComparisonManager.MacTableHandler.GetMacValue(currentMasterShape, sVM.Shape);
+                            var macValue = shapeComparisonManager.MacTableHandler.GetMacValue(currentMasterShape, shapeViewModel.Shape);
                             if (macValue > shapeComparisonManager.ShapeComparisonState.GroupThreshold)
                             {
-                                sVM.MacValue = macValue;
+                                shapeViewModel.MacValue = macValue;
                             }
                             else
                             {
-                                sVM.MacValue = null;
+                                shapeViewModel.MacValue = null;
                             }
                         }
                     }
@@ -1158,26 +1146,26 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
 
             if (shapeTableContentVmB is not null)
             {
-                foreach (var pd in shapeTableContentVmB.ListView)
+                foreach (var item in shapeTableContentVmB.ListView)
                 {
-                    if (pd is ShapeViewModel sVM)
+                    if (item is ShapeViewModel shapeViewModel)
                     {
-                        sVM.IsMacReference = currentMasterShape?.Equals(sVM.Shape) ?? false;
+                        shapeViewModel.IsMacReference = currentMasterShape?.Equals(shapeViewModel.Shape) ?? false;
 
                         if (currentMasterShape is null)
                         {
-                            sVM.MacValue = null;
+                            shapeViewModel.MacValue = null;
                         }
                         else
                         {
-                            var macValue = shapeComparisonManager.MacTableHandler.GetMacValue(currentMasterShape, sVM.Shape);
+                            var macValue = shapeComparisonManager.MacTableHandler.GetMacValue(currentMasterShape, shapeViewModel.Shape);
                             if (macValue > shapeComparisonManager.ShapeComparisonState.GroupThreshold)
                             {
-                                sVM.MacValue = macValue;
+                                shapeViewModel.MacValue = macValue;
                             }
                             else
                             {
-                                sVM.MacValue = null;
+                                shapeViewModel.MacValue = null;
                             }
                         }
                     }
@@ -1251,7 +1239,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
             var shapeInfoStr = $@"{barGraphViewModel.BargraphData.XAxisTitle}:{selectedBar.Value.Item1 + 1}; {barGraphViewModel.BargraphData.YAxisTitle}:{
                 selectedBar.Value.Item2 + 1}";
             // The MAC value is rounded to 2 significant digits.
-            barGraphViewModel.Title = string.Format(ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.Title_Bargraph_MacValue,
+            barGraphViewModel.Title = string.Format(ShapeComparison_Module_Strings.Title_Bargraph_MacValue,
                                                     NumberFormatter.RoundSignificantSlim(macValue, 2, true),
                                                     shapeInfoStr);
         }
@@ -1362,7 +1350,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ViewModels
                 return (string.Empty, string.Empty, null)!;
             }
 
-            var wndTitle = ArtemiSuite.ShapeComparison.Properties.ShapeComparison_Module_Strings.Title_ImportShapeTable;
+            var wndTitle = ShapeComparison_Module_Strings.Title_ImportShapeTable;
             var pathSelectionViewModel = new ConversionPathSelectionViewModel(filePath, showUnitSelection);
             var requestFromDialogService = new DialogRequestInfo("ShapeTableConversionControl", pathSelectionViewModel);
             var conversionSelectionSucceeded = await DialogService.ShowModalWindow(wndTitle, requestFromDialogService,
