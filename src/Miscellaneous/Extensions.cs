@@ -388,8 +388,8 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Miscellaneous
 		/// </summary>
 		public static double CalculateMac(NorleZo.Shape.IShape shapeA, NorleZo.Shape.IShape shapeB, IReadOnlyDictionary<List<int>, List<int>> matchingIDs)
 		{
-			double realTotAto = 0;
-			double imagTotAto = 0;
+			double realTotAB = 0;
+			double imagTotAB = 0;
 			double totAtA = 0;
 			double totAtB = 0;
 
@@ -408,32 +408,32 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Miscellaneous
 
 				if ((amplitudeA.X != null) && (amplitudeB.X != null))
 				{
-					realTotAto += amplitudeA.X.Value.Real * amplitudeB.X.Value.Real + amplitudeA.X.Value.Imag * amplitudeB.X.Value.Imag;
+					realTotAB += amplitudeA.X.Value.Real * amplitudeB.X.Value.Real + amplitudeA.X.Value.Imag * amplitudeB.X.Value.Imag;
 					// Together with the real part, this forms the complex product conj(b)·a. Only
 					// its magnitude is used, so its sign convention has no effect.
-					imagTotAto += amplitudeA.X.Value.Imag * amplitudeB.X.Value.Real - amplitudeA.X.Value.Real * amplitudeB.X.Value.Imag;
+					imagTotAB += amplitudeA.X.Value.Imag * amplitudeB.X.Value.Real - amplitudeA.X.Value.Real * amplitudeB.X.Value.Imag;
 					totAtA += Math.Pow(amplitudeA.X.Value.Real, 2) + Math.Pow(amplitudeA.X.Value.Imag, 2);
 					totAtB += Math.Pow(amplitudeB.X.Value.Real, 2) + Math.Pow(amplitudeB.X.Value.Imag, 2);
 				}
 				if ((amplitudeA.Y != null) && (amplitudeB.Y != null))
 				{
-					realTotAto += amplitudeA.Y.Value.Real * amplitudeB.Y.Value.Real + amplitudeA.Y.Value.Imag * amplitudeB.Y.Value.Imag;
-					imagTotAto += amplitudeA.Y.Value.Imag * amplitudeB.Y.Value.Real - amplitudeA.Y.Value.Real * amplitudeB.Y.Value.Imag;
+					realTotAB += amplitudeA.Y.Value.Real * amplitudeB.Y.Value.Real + amplitudeA.Y.Value.Imag * amplitudeB.Y.Value.Imag;
+					imagTotAB += amplitudeA.Y.Value.Imag * amplitudeB.Y.Value.Real - amplitudeA.Y.Value.Real * amplitudeB.Y.Value.Imag;
 					totAtA += Math.Pow(amplitudeA.Y.Value.Real, 2) + Math.Pow(amplitudeA.Y.Value.Imag, 2);
 					totAtB += Math.Pow(amplitudeB.Y.Value.Real, 2) + Math.Pow(amplitudeB.Y.Value.Imag, 2);
 				}
 				if ((amplitudeA.Z != null) && (amplitudeB.Z != null))
 				{
-					realTotAto += amplitudeA.Z.Value.Real * amplitudeB.Z.Value.Real + amplitudeA.Z.Value.Imag * amplitudeB.Z.Value.Imag;
-					imagTotAto += amplitudeA.Z.Value.Imag * amplitudeB.Z.Value.Real - amplitudeA.Z.Value.Real * amplitudeB.Z.Value.Imag;
+					realTotAB += amplitudeA.Z.Value.Real * amplitudeB.Z.Value.Real + amplitudeA.Z.Value.Imag * amplitudeB.Z.Value.Imag;
+					imagTotAB += amplitudeA.Z.Value.Imag * amplitudeB.Z.Value.Real - amplitudeA.Z.Value.Real * amplitudeB.Z.Value.Imag;
 					totAtA += Math.Pow(amplitudeA.Z.Value.Real, 2) + Math.Pow(amplitudeA.Z.Value.Imag, 2);
 					totAtB += Math.Pow(amplitudeB.Z.Value.Real, 2) + Math.Pow(amplitudeB.Z.Value.Imag, 2);
 				}
 			}
 
-			var totalAtOtSquare = Math.Pow(realTotAto, 2) + Math.Pow(imagTotAto, 2);
-			var totAfterAfterB = totAtA * totAtB;
-			return totalAtOtSquare / totAfterAfterB;
+			var totalABSquare = Math.Pow(realTotAB, 2) + Math.Pow(imagTotAB, 2);
+			var totAtATimesTotAtB = totAtA * totAtB;
+			return totalABSquare / totAtATimesTotAtB;
 		}
 
 		private static NorleZo.ThreeDModel.SDK.KDTree<double, int> createKdTree(IReadOnlyDictionary<int, System.Windows.Media.Media3D.Vector3D> originalPositions)

@@ -122,49 +122,49 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Miscellaneous
                     .ToDictionary(s => Array.IndexOf(shapeData.DOFList, s), s => s)
                     .GroupBy(d => d.Value.DegreesOfFreedom.RovingDOF.PointNumber);
 
-                foreach (var groupedDictionary in groupedPerPoint)
+                foreach (var pointGroup in groupedPerPoint)
                 {
                     Fundamentals.Data.ComplexDouble? x = null;
                     Fundamentals.Data.ComplexDouble? y = null;
                     Fundamentals.Data.ComplexDouble? z = null;
-                    var pointNumber = (int)groupedDictionary.Key;
+                    var pointNumber = (int)pointGroup.Key;
 
-                    foreach (var dictionary in groupedDictionary)
+                    foreach (var dofEntry in pointGroup)
                     {
                         // Row shapeIndex of Data holds the values of shape shapeIndex.
                         var shapeValue = shapeData.Data[shapeIndex];
-                        switch (dictionary.Value.DegreesOfFreedom.RovingDOF.Direction)
+                        switch (dofEntry.Value.DegreesOfFreedom.RovingDOF.Direction)
                         {
                             case DOFDirection.X:
-                                x = new Fundamentals.Data.ComplexDouble(shapeValue[dictionary.Key].Real,
-                                    shapeValue[dictionary.Key].Imaginary);
+                                x = new Fundamentals.Data.ComplexDouble(shapeValue[dofEntry.Key].Real,
+                                    shapeValue[dofEntry.Key].Imaginary);
                                 break;
                             case DOFDirection.Y:
-                                y = new Fundamentals.Data.ComplexDouble(shapeValue[dictionary.Key].Real,
-                                    shapeValue[dictionary.Key].Imaginary);
+                                y = new Fundamentals.Data.ComplexDouble(shapeValue[dofEntry.Key].Real,
+                                    shapeValue[dofEntry.Key].Imaginary);
                                 break;
                             case DOFDirection.Z:
-                                z = new Fundamentals.Data.ComplexDouble(shapeValue[dictionary.Key].Real,
-                                    shapeValue[dictionary.Key].Imaginary);
+                                z = new Fundamentals.Data.ComplexDouble(shapeValue[dofEntry.Key].Real,
+                                    shapeValue[dofEntry.Key].Imaginary);
                                 break;
                             // A rotational DOF fills the same slot as its translation with its
                             // phase turned by pi. When a point has both, whichever comes later in
                             // the list wins.
                             case DOFDirection.XRot:
-                                var tempXRot = new Fundamentals.Data.ComplexDouble(shapeValue[dictionary.Key].Real,
-                                    shapeValue[dictionary.Key].Imaginary);
+                                var tempXRot = new Fundamentals.Data.ComplexDouble(shapeValue[dofEntry.Key].Real,
+                                    shapeValue[dofEntry.Key].Imaginary);
                                 tempXRot.PhaseRad += Math.PI;
                                 x = tempXRot;
                                 break;
                             case DOFDirection.YRot:
-                                var tempYRot = new Fundamentals.Data.ComplexDouble(shapeValue[dictionary.Key].Real,
-                                    shapeValue[dictionary.Key].Imaginary);
+                                var tempYRot = new Fundamentals.Data.ComplexDouble(shapeValue[dofEntry.Key].Real,
+                                    shapeValue[dofEntry.Key].Imaginary);
                                 tempYRot.PhaseRad += Math.PI;
                                 y = tempYRot;
                                 break;
                             case DOFDirection.ZRot:
-                                var tempZRot = new Fundamentals.Data.ComplexDouble(shapeValue[dictionary.Key].Real,
-                                    shapeValue[dictionary.Key].Imaginary);
+                                var tempZRot = new Fundamentals.Data.ComplexDouble(shapeValue[dofEntry.Key].Real,
+                                    shapeValue[dofEntry.Key].Imaginary);
                                 tempZRot.PhaseRad += Math.PI;
                                 z = tempZRot;
                                 break;

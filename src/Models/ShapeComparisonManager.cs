@@ -258,11 +258,11 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
             this.MacTableHandler = new MacTableHandler(AnalyzerAState, AnalyzerBState);
 
             // subscriptions
-            var c = new System.Reactive.Disposables.CompositeDisposable();
+            var disposables = new System.Reactive.Disposables.CompositeDisposable();
 
             // Switching to Single clears analyzer B together with its 3D graphic and its
             // selected shape.
-            c.Add(ShapeComparisonState.CompareModeState.Subscribe((mode) =>
+            disposables.Add(ShapeComparisonState.CompareModeState.Subscribe((mode) =>
             {
                 // reset B, if the mode is switched from dual to single
                 if (mode == CompareMode.Single)
@@ -274,7 +274,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
             // Couplings are rebuilt whenever either controller's animate capability changes,
             // because the motion, color and clock factories return null unless both sides can
             // animate.
-            c.Add(Observable.Merge(animationControllerA.CanAnimateState, animationControllerB.CanAnimateState)
+            disposables.Add(Observable.Merge(animationControllerA.CanAnimateState, animationControllerB.CanAnimateState)
                             .Subscribe((_) =>
                             {
                                 couplingManager.UpdateCouplings();
@@ -282,32 +282,32 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
 
             // Throttling means a burst of threshold changes, e.g. while dragging a slider,
             // triggers one regrouping 100 ms after the last change.
-            c.Add(ShapeComparisonState.GroupThresholdState
+            disposables.Add(ShapeComparisonState.GroupThresholdState
                             .Throttle(TimeSpan.FromMilliseconds(100))
                             .Subscribe(calculateShapeGroups));
 
-            c.Add(MacTableHandler.MacTableUpdatedObservable.Subscribe(_ => calculateShapeGroups(ShapeComparisonState.GroupThreshold)));
+            disposables.Add(MacTableHandler.MacTableUpdatedObservable.Subscribe(_ => calculateShapeGroups(ShapeComparisonState.GroupThreshold)));
 
             // Setting the shared band writes into A and B, whose handlers write back into the
             // shared band; this loop ends only if the color band state ignores a value equal to
             // the current one.
-            c.Add(bargraphConfigBoth.ColorBandState.ColorBandObservable.Subscribe((colorBand) =>
+            disposables.Add(bargraphConfigBoth.ColorBandState.ColorBandObservable.Subscribe((colorBand) =>
             {
                 bargraphConfigA.ColorBandState.ColorBand = colorBand;
                 bargraphConfigB.ColorBandState.ColorBand = colorBand;
             }));
 
-            c.Add(bargraphConfigA.ColorBandState.ColorBandObservable.Subscribe((colorBand) =>
+            disposables.Add(bargraphConfigA.ColorBandState.ColorBandObservable.Subscribe((colorBand) =>
             {
                 bargraphConfigBoth.ColorBandState.ColorBand = colorBand;
             }));
 
-            c.Add(bargraphConfigB.ColorBandState.ColorBandObservable.Subscribe((colorBand) =>
+            disposables.Add(bargraphConfigB.ColorBandState.ColorBandObservable.Subscribe((colorBand) =>
             {
                 bargraphConfigBoth.ColorBandState.ColorBand = colorBand;
             }));
 
-            subscriptions = c;
+            subscriptions = disposables;
         }
 
         #endregion Constructors
@@ -545,9 +545,9 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
                 analyzerB = createAnalyzer(sourcePath, default);
             }
 
-            var barGraphConfigA = ThreeDBargraphConfig.FromXml(xRootElement.Element(BargraphConfigAId)?.Element("ThreeDBargraphConfig") ?? null, context) ?? new();
-            var barGraphConfigB = ThreeDBargraphConfig.FromXml(xRootElement.Element(BargraphConfigBId)?.Element("ThreeDBargraphConfig") ?? null, context) ?? new();
-            var barGraphConfigBoth = ThreeDBargraphConfig.FromXml(xRootElement.Element(BargraphConfigBothId)?.Element("ThreeDBargraphConfig") ?? null, context) ?? new();
+            var barGraphConfigA = ThreeDBargraphConfig.FromXml(xRootElement.Element(BargraphConfigAId)?.Element("ThreeDBargraphConfig"), context) ?? new();
+            var barGraphConfigB = ThreeDBargraphConfig.FromXml(xRootElement.Element(BargraphConfigBId)?.Element("ThreeDBargraphConfig"), context) ?? new();
+            var barGraphConfigBoth = ThreeDBargraphConfig.FromXml(xRootElement.Element(BargraphConfigBothId)?.Element("ThreeDBargraphConfig"), context) ?? new();
 
             var videoExportCycleCount = xRootElement.TryGetIntFromElement(VideoExportCycleCountId) ?? 1;
 
@@ -675,7 +675,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
                     fileObserverSubscriptionB = fileObserver.FileChanged
                                                             .Throttle(TimeSpan.FromMilliseconds(200))
                                                             .ObserveOnDispatcher()
-                                                            .Subscribe(fileInfo => this.SetAnalyzerB(fileInfo.FullName), onErrorObserverB, () => { });
+                                                            .Subscribe(fileInfo => this.SetAnalyzerB(fileInfo.FullName), onErrorFileObserverB, () => { });
                 }
                 catch (Exception ex)
                 {
@@ -689,7 +689,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
             logger.Error("FileObserver A of path " + AnalyzerA?.SourcePath + " threw an error.", e);
         }
 
-        private void onErrorObserverB(Exception? e = null)
+        private void onErrorFileObserverB(Exception? e = null)
         {
             logger.Error("FileObserver B of path " + AnalyzerB?.SourcePath + " threw an error.", e);
         }

@@ -74,12 +74,12 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Models
 			{
 				// The file is parsed before the context is created, so a missing or malformed file
 				// fails before any context is built.
-				XElement xy = XElement.Load(filePath);
+				XElement xml = XElement.Load(filePath);
 
 				// Relative paths are resolved against the loaded file when no context is given,
 				// matching the default used when saving.
 				context = context ?? new FileStorageContext(filePath);
-				scManager = ShapeComparisonManager.FromXml(xy, context);
+				scManager = ShapeComparisonManager.FromXml(xml, context);
 				return true;
 			}
 			catch (Exception ex)

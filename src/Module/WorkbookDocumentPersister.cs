@@ -143,8 +143,8 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Module
 
             // Null when the user did not include that analyzer's source; what is written for the
             // path then depends on the storage context.
-            string pathOdsA = context.GetRelativeFilePath(realizedIncludesList.FirstOrDefault(i => i.Include.Id.Equals("SourcePathAnalyzerA"))?.NewPath);
-            string pathOdsB = context.GetRelativeFilePath(realizedIncludesList.FirstOrDefault(i => i.Include.Id.Equals("SourcePathAnalyzerB"))?.NewPath);
+            string sourcePathAnalyzerA = context.GetRelativeFilePath(realizedIncludesList.FirstOrDefault(i => i.Include.Id.Equals("SourcePathAnalyzerA"))?.NewPath);
+            string sourcePathAnalyzerB = context.GetRelativeFilePath(realizedIncludesList.FirstOrDefault(i => i.Include.Id.Equals("SourcePathAnalyzerB"))?.NewPath);
 
             // Prefix match over all realized includes, so the analyzer's own source include is in
             // this list too; the update step locates it by id and separates it.
@@ -162,7 +162,7 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Module
 
             // The referenced files must already be rewritten above so that this document points at
             // updated copies. A failed save is reported instead of a memento for a missing file.
-            if (!ShapeComparisonSerializer.TrySave(shapeComparisonDocumentContent.ShapeComparisonManager, filePath, context, pathOdsA, pathOdsB))
+            if (!ShapeComparisonSerializer.TrySave(shapeComparisonDocumentContent.ShapeComparisonManager, filePath, context, sourcePathAnalyzerA, sourcePathAnalyzerB))
             {
                 throw new IOException(string.Format(ShapeComparison_Module_Strings.Descr_UserLogger_Save_Error, filePath));
             }
@@ -258,36 +258,36 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Module
             MeasurementFile
         }
 
-        public IEnumerable<AvailableInclude> GetOdsExternalIncludes(string part1, string sourcePath)
+        public IEnumerable<AvailableInclude> GetOdsExternalIncludes(string analyzerPrefix, string sourcePath)
         {
-            return ODSSerializer.GetIncludes(sourcePath).Select(include => this.create(part1, sourcePath, include));
+            return ODSSerializer.GetIncludes(sourcePath).Select(include => this.create(analyzerPrefix, sourcePath, include));
         }
 
-        public IEnumerable<AvailableInclude> GetShapeTableExternalIncludes(string part1, string sourcePath)
+        public IEnumerable<AvailableInclude> GetShapeTableExternalIncludes(string analyzerPrefix, string sourcePath)
         {
-            return ShapeTableSerializer.GetIncludes(sourcePath).Select(include => this.create(part1, sourcePath, include));
+            return ShapeTableSerializer.GetIncludes(sourcePath).Select(include => this.create(analyzerPrefix, sourcePath, include));
         }
 
-        public void UpdateExternalIncludes(IWorkbookDocumentContext documentContext, string part1, IReadOnlyList<RealizedInclude> realizedIncludes)
+        public void UpdateExternalIncludes(IWorkbookDocumentContext documentContext, string analyzerPrefix, IReadOnlyList<RealizedInclude> realizedIncludes)
         {
             // Without the analyzer's own source among the realized includes there is no copied
             // file to rewrite, so nothing is done.
-            RealizedInclude sourcePathInclude = realizedIncludes.FirstOrDefault(r => r.Include.Id.Equals("SourcePathAnalyzer" + part1));
+            RealizedInclude sourcePathInclude = realizedIncludes.FirstOrDefault(r => r.Include.Id.Equals("SourcePathAnalyzer" + analyzerPrefix));
             if (sourcePathInclude is null)
             {
                 return;
             }
 
-            var odsContext = new FileStorageContext(sourcePathInclude.NewPath, documentContext.WorkbookContext);
+            var sourceContext = new FileStorageContext(sourcePathInclude.NewPath, documentContext.WorkbookContext);
 
-            string extensionSerialization = Path.GetExtension(sourcePathInclude.NewPath);
-            if (extensionSerialization.Equals(FileTypes.OperatingDeflectionShape.Extension))
+            string extension = Path.GetExtension(sourcePathInclude.NewPath);
+            if (extension.Equals(FileTypes.OperatingDeflectionShape.Extension))
             {
-                this.updateOdsIncludes(odsContext, sourcePathInclude, realizedIncludes.Except(new[] { sourcePathInclude }));
+                this.updateOdsIncludes(sourceContext, sourcePathInclude, realizedIncludes.Except(new[] { sourcePathInclude }));
             }
-            else if (extensionSerialization.Equals(FileTypes.ShapeTable.Extension))
+            else if (extension.Equals(FileTypes.ShapeTable.Extension))
             {
-                this.updateShapeTableIncludes(odsContext, sourcePathInclude.NewPath, realizedIncludes.Except(new[] { sourcePathInclude }));
+                this.updateShapeTableIncludes(sourceContext, sourcePathInclude.NewPath, realizedIncludes.Except(new[] { sourcePathInclude }));
             }
             else
             {
@@ -297,16 +297,16 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Module
             }
         }
 
-        private AvailableInclude create(string part1, string sourcePath, Include include)
+        private AvailableInclude create(string analyzerPrefix, string sourcePath, Include include)
         {
             // The analyzer prefix keeps ids from A and B apart even when both sources refer to the
             // same file.
-            var includeId = part1 + include.Id;
+            var includeId = analyzerPrefix + include.Id;
             var headerString = string.Format(ShapeComparison_Module_Strings.Label_ExternalIncludeFiles, Path.GetFileName(sourcePath));
             var fileName = Path.GetFileName(include.OldPath);
             (FileType fileType, BitmapImage fileTypeIcon) = getFileTypeAndImage(Path.GetExtension(include.OldPath));
 
-            return new AvailableInclude(includeId, new IncludeName(part1, headerString, fileType.GetDisplayName(), fileName), include.OldPath, fileTypeIcon);
+            return new AvailableInclude(includeId, new IncludeName(analyzerPrefix, headerString, fileType.GetDisplayName(), fileName), include.OldPath, fileTypeIcon);
         }
 
         private void updateOdsIncludes(IStorageContext context, RealizedInclude odsInclude, IEnumerable<RealizedInclude> realizedIncludes)

@@ -75,14 +75,12 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ShapeTableConverter
         /// file specified in the parameter pchFilePath
         /// </summary>
         /// <param name="pchFilePath">Nastran PCH file path.</param>
-        /// <param name="localCoordinateSytems">Local coordinate systems per point id.</param>
+        /// <param name="localCoordinateSystems">Local coordinate systems per point id.</param>
         /// <param name="selectedInputUnit">input unit of the imported data.</param>
         /// <param name="cancelToken">Cancellation Token</param>
-        public static IShapeTable ImportShapes(string pchFilePath, IReadOnlyDictionary<int, Matrix3D> localCoordinateSytems, Unit selectedInputUnit, CancellationToken cancelToken)
+        public static IShapeTable ImportShapes(string pchFilePath, IReadOnlyDictionary<int, Matrix3D> localCoordinateSystems, Unit selectedInputUnit, CancellationToken cancelToken)
         {
-            var loadedShapeTable = loadShapeTableFromPchFile(pchFilePath, localCoordinateSytems, selectedInputUnit, cancelToken);
-
-            return loadedShapeTable;
+            return loadShapeTableFromPchFile(pchFilePath, localCoordinateSystems, selectedInputUnit, cancelToken);
         }
 
         /// <summary>

@@ -70,19 +70,19 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.ShapeTableConverter
         /// cancelled. Returns null when the project cannot be opened or holds no tables.
         /// </summary>
         private static IShapeTable readShapeTableFromMeScope(
-            string shapeTablePath,
+            string projectFilePath,
             IReadOnlyDictionary<int, Matrix3D> localCoordinateSystems)
         {
             var shapeTableIndex = 0;
-            if (!MeScopeShapeTableReader.OpenProject(shapeTablePath))
+            if (!MeScopeShapeTableReader.OpenProject(projectFilePath))
             {
                 return null;
             }
 
             if (MeScopeLinkWrapper.GetNumberOfShapes() < 1)
             {
-                userLogger.Error(string.Format(ShapeComparison_Module_Strings.UserLogger_MeScopeImport_NoShapeTables, shapeTablePath));
-                logger.Error($"File {shapeTablePath} does not contain any Shape Tables");
+                userLogger.Error(string.Format(ShapeComparison_Module_Strings.UserLogger_MeScopeImport_NoShapeTables, projectFilePath));
+                logger.Error($"File {projectFilePath} does not contain any Shape Tables");
                 return null;
             }
 

@@ -335,8 +335,8 @@ namespace NorleZo.ArtemiSuite.ShapeComparison.Views
                 switch (BitmapExportSettings.Default.PageSizeMode)
                 {
                     case ImageExportSizeMode.CanvasSize:
-                        var pVm = shapeComparisonViewModel.PresenterViewModel;
-                        return new System.Windows.Size(pVm.CanvasWidth, pVm.CanvasHeight);
+                        var presenterViewModel = shapeComparisonViewModel.PresenterViewModel;
+                        return new System.Windows.Size(presenterViewModel.CanvasWidth, presenterViewModel.CanvasHeight);
                     case ImageExportSizeMode.FixedExportResolution:
                         return BitmapExportSettings.Default.PageFixedSize;
                     case ImageExportSizeMode.A4:
